@@ -140,7 +140,7 @@ internal static class DemisterConverter
             HammerCategories.ApplyUsage(custom.PiecePrefab.GetComponent<Piece>(), id, logger);
             if (!PieceManager.Instance.AddPiece(custom)) throw new System.InvalidOperationException("Jotunn rejected custom piece.");
             logger.LogInfo($"Missing Marble category: {id}; requested={config.Category}; prefab={custom.PiecePrefab.GetComponent<Piece>().m_category}");
-            logger.LogInfo($"Missing Marble: submitted {id} to Jotunn; pedestal offset={-minLocalY:F3} m.");
+            logger.LogInfo($"Missing Marble: submitted {id} to Jotunn; pedestal offset={(-minLocalY).ToString("F3", System.Globalization.CultureInfo.InvariantCulture)} m.");
         }
         catch (System.Exception e)
         {

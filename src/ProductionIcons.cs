@@ -23,7 +23,7 @@ internal static class ProductionIcons {
         var expected=ids.Select(id=>"MissingMarble.Icons."+id+".png").ToArray();
         // Compares the embedded icon names in ordinal order against 7 accepted plus 15 remaining.
         // Any extra or missing file aborts before any icon changes.
-        if(!names.Where(n=>n.StartsWith("MissingMarble.Icons.",StringComparison.Ordinal)).OrderBy(n=>n).SequenceEqual(expected.OrderBy(n=>n)))throw new InvalidOperationException("Production requires exactly 22 approved resources");
+        if(!names.Where(n=>n.StartsWith("MissingMarble.Icons.",StringComparison.Ordinal)).OrderBy(n=>n,StringComparer.Ordinal).SequenceEqual(expected.OrderBy(n=>n,StringComparer.Ordinal)))throw new InvalidOperationException("Production requires exactly 22 approved resources");
         var original=new Dictionary<Piece,Sprite>();var replacements=new Dictionary<Piece,Sprite>();var textures=new List<Texture2D>();var sprites=new List<Sprite>();
         try{
             // Retained pieces are checked too. A missing one, or a piece listed twice (Add

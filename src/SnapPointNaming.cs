@@ -486,9 +486,9 @@ internal static class SnapPointNaming
                 // rotation and scale between the root and the marker.
                 Vector3 local = prefab.transform.InverseTransformPoint(marker.position);
                 // Squared distance avoids a square root: a limit of 0.000001 squared units is a
-                // radius of 0.001 units. An error of 0.001 on one axis gives 0.000001 and passes;
-                // an error of 0.002 gives 0.000004 and fails. seenMarkers.Add runs last, and only
-                // when the other checks pass, because && stops at the first false.
+                // radius of 0.001 units. An error of 0.001 on one axis sits on the limit, where float
+                // rounding decides; an error of 0.002 gives 0.000004 and fails. seenMarkers.Add runs
+                // last, and only when the other checks pass, because && stops at the first false.
                 bool valid = entry.Index == i && marker.name == entry.Before &&
                     (local - entry.Position).sqrMagnitude <= 0.000001f && seenMarkers.Add(marker);
                 // The message carries the index, current name and measured root-local position so

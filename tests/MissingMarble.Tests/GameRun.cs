@@ -15,16 +15,18 @@ internal sealed class GameRun
 {
     internal static readonly Lazy<GameRun> Defaults = new(() => new GameRun(null));
     internal static readonly Lazy<GameRun> Reports = new(() => new GameRun("[Diagnostics]\nExportStartupReports = true\n"));
+    internal static readonly Lazy<GameRun> German = new(() => new GameRun(null, "de_DE.UTF-8"));
     internal readonly string Folder = Path.Combine(Path.GetTempPath(), "MissingMarbleGame-" + Guid.NewGuid().ToString("N"));
     internal readonly string Output, Log;
 
-    internal GameRun(string config)
+    internal GameRun(string config, string locale = null)
     {
         Directory.CreateDirectory(Path.Combine(Folder, "BepInEx", "plugins"));
         Directory.CreateDirectory(Path.Combine(Folder, "BepInEx", "config"));
         File.Copy(Path.Combine(AppContext.BaseDirectory, "MissingMarble.dll"), Path.Combine(Folder, "BepInEx", "plugins", "MissingMarble.dll"));
         if (config != null) File.WriteAllText(Path.Combine(Folder, "BepInEx", "config", "com.missingmarble.discovery.cfg"), config);
         var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+        if (locale != null) start.Environment["LC_ALL"] = locale;
         start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Game.dll"));
         start.ArgumentList.Add(Folder);
         using Process game = Process.Start(start)!;

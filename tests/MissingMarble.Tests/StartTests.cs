@@ -64,6 +64,7 @@ public class StartTests
         GameRun run = GameRun.Defaults.Value;
         Assert.Contains("submitted MM_Dvergr_WispLight to Jotunn; pedestal offset=0.250 m.", run.Log);
         Assert.Contains("submitted MM_Dvergr_WispLight_Large to Jotunn; pedestal offset=0.500 m.", run.Log);
+        Assert.Contains("submitted MM_Dvergr_WispLight to Jotunn; pedestal offset=0.250 m.", GameRun.German.Value.Log);
         Assert.Contains("standard wisp effect group lowered 0.09 m; orb scale factor 0.8.", run.Log);
         Assert.Contains("requirements=BlackMarble x1 (recover), Copper x2 (recover), Wisp x1 (recover) | icon=MM_Dvergr_WispLight_Icon | snaps=1", MenuLine(run, "MM_Dvergr_WispLight"));
         Assert.EndsWith("snaps=0", MenuLine(run, "MM_Dvergr_WispLight_Large").TrimEnd());
