@@ -67,10 +67,10 @@ internal static class HammerCategories
             if (forceFallback || selected != HammerCategoryMode.Vanilla) throw new System.InvalidOperationException("Forced fallback or invalid mode.");
             // Each group relies on a native piece still having the expected category; any mismatch
             // drops the whole mode to Dedicated.
-            Resolve("Architecture", "blackmarble_1x1", (Piece.PieceCategory)3, logger);
-            Resolve("Stairs", "blackmarble_stair", (Piece.PieceCategory)3, logger);
-            Resolve("Decor", "piece_banner01", (Piece.PieceCategory)4, logger);
-            Resolve("Lighting", "piece_groundtorch_mist", (Piece.PieceCategory)4, logger);
+            Resolve("Architecture", "blackmarble_1x1", Piece.PieceCategory.BuildingStonecutter, logger);
+            Resolve("Stairs", "blackmarble_stair", Piece.PieceCategory.BuildingStonecutter, logger);
+            Resolve("Decor", "piece_banner01", Piece.PieceCategory.Furniture, logger);
+            Resolve("Lighting", "piece_groundtorch_mist", Piece.PieceCategory.Furniture, logger);
             ValidateMatrix();
             // Set only after all references and the matrix pass.
             vanilla = true;
