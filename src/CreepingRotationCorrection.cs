@@ -21,6 +21,6 @@ internal static class CreepingRotationCorrection
         // Removal is re-checked so a surviving component fails loudly.
         if (prefab.GetComponentsInChildren<RandomPieceRotation>(true).Length != 0)
             throw new System.InvalidOperationException("Creeping rotation component removal failed: " + id);
-        logger.LogInfo("Missing Marble Alpha.4-C: " + id + " RandomPieceRotation 1 -> 0; new local rotation identity.");
+        logger.LogInfo("Missing Marble: " + id + " RandomPieceRotation 1 -> 0; new local rotation identity.");
     }
 }

@@ -65,7 +65,7 @@ internal static class PieceRegistrar {
             SnapPointEngineering.Apply(custom.PiecePrefab,p.id,logger);
             // Corner stairs copy their usage from the vanilla stair. If either piece is missing,
             // this piece is skipped before it reaches Jotunn.
-            if(p.id=="MM_BlackMarble_stair_corner" || p.id=="MM_BlackMarble_stair_corner_left"){var vanilla=PrefabManager.Instance.GetPrefab("blackmarble_stair");var vanillaPiece=vanilla?vanilla.GetComponent<Piece>():null;var customPiece=custom.PiecePrefab.GetComponent<Piece>();if(!vanillaPiece||!customPiece) throw new System.InvalidOperationException("Stair usage reference or target missing.");var before=customPiece.m_usage;customPiece.m_usage=vanillaPiece.m_usage;StairPlacementCollider.Apply(custom.PiecePrefab,logger);logger.LogInfo($"Missing Marble Rev4: {p.id} usage {before} -> {customPiece.m_usage}");}
+            if(p.id=="MM_BlackMarble_stair_corner" || p.id=="MM_BlackMarble_stair_corner_left"){var vanilla=PrefabManager.Instance.GetPrefab("blackmarble_stair");var vanillaPiece=vanilla?vanilla.GetComponent<Piece>():null;var customPiece=custom.PiecePrefab.GetComponent<Piece>();if(!vanillaPiece||!customPiece) throw new System.InvalidOperationException("Stair usage reference or target missing.");var before=customPiece.m_usage;customPiece.m_usage=vanillaPiece.m_usage;StairPlacementCollider.Apply(custom.PiecePrefab,logger);logger.LogInfo($"Missing Marble: {p.id} usage {before} -> {customPiece.m_usage}");}
             CreepingRotationCorrection.Apply(custom.PiecePrefab,p.id,logger);
             HammerCategories.ApplyUsage(custom.PiecePrefab.GetComponent<Piece>(),p.id,logger);
             // Submitted last, so every prefab change above is in place before Jotunn takes the

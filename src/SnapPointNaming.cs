@@ -517,6 +517,6 @@ internal static class SnapPointNaming
         // These numbers are literal text. They stay accurate only because the totals check above
         // throws whenever the real counts differ.
         logger.LogInfo(
-            "Missing Marble Alpha.6-B: naming standardized; assets=27, snaps=208, renamed=144, retained=64.");
+            "Missing Marble: naming standardized; assets=27, snaps=208, renamed=144, retained=64.");
     }
 }
