@@ -44,7 +44,7 @@ internal static class LocalizationDiagnostics
         Evaluate("MISSING CONTROL", "$hud_snappoint_missingmarble_test_invalid", control: true);
 
         int assets = 0;
-        int snapshots = 0;
+        int snapPoints = 0;
         foreach ((string source, string custom) in SnapDiagnostics.Targets)
         {
             GameObject prefab = PrefabManager.Instance.GetPrefab(custom);
@@ -57,13 +57,13 @@ internal static class LocalizationDiagnostics
                 // The label is "$msg_snapping " plus the snap object's name, e.g. "$msg_snapping
                 // $hud_snappoint_bottom".
                 Evaluate("SNAP " + i, "$msg_snapping " + snaps[i].name);
-                snapshots++;
+                snapPoints++;
             }
         }
         // Fixed expected totals: 226 = 6 tokens + 8 compounds + 3 numbers + 1 control + 208 snap
         // points.
         s.AppendLine("Assets found: " + assets + "/27");
-        s.AppendLine("Snap points evaluated: " + snapshots + "/208");
+        s.AppendLine("Snap points evaluated: " + snapPoints + "/208");
         s.AppendLine("Total evaluations: " + evaluations + "/226");
         s.AppendLine("Unexpected unresolved evaluations: " + unresolved);
         // Written as UTF-8 with a byte order mark.

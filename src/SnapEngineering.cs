@@ -172,22 +172,22 @@ namespace MissingMarble
                 // Snap points are attached to this exact object, so a missing or differently named
                 // prefab is rejected instead of changed.
                 if (!prefab || prefab.name != id) throw new InvalidOperationException("Unexpected large head prefab identity.");
-                int expected = 0;
+                int count = 0;
                 foreach (int y in new[] { 1, -1 })
                 {
                     // The index restarts for each face. On each face, corner (1,1) is 1, (1,-1) is
                     // 2, (-1,1) is 3 and (-1,-1) is 4.
                     int i = 0; string label = y > 0 ? "$hud_snappoint_top " : "$hud_snappoint_bottom ";
-                    foreach (int x in new[] { 1, -1 }) foreach (int z in new[] { 1, -1 }) expected += Add(prefab, new Vector3(x, y, z), label + (++i));
+                    foreach (int x in new[] { 1, -1 }) foreach (int z in new[] { 1, -1 }) count += Add(prefab, new Vector3(x, y, z), label + (++i));
                 }
-                logger.LogInfo("Missing Marble: snap engineering " + id + ": added " + expected + " points.");
+                logger.LogInfo("Missing Marble: snap engineering " + id + ": added " + count + " points.");
                 return;
             }
             if (id.StartsWith("MM_BlackMarble_creep_", StringComparison.Ordinal))
             {
                 if (!prefab || prefab.name != id) throw new InvalidOperationException("Unexpected creeping prefab identity.");
-                int expected = ApplyCreeping(prefab, id);
-                logger.LogInfo("Missing Marble: snap engineering " + id + ": added " + expected + " points.");
+                int count = ApplyCreeping(prefab, id);
+                logger.LogInfo("Missing Marble: snap engineering " + id + ": added " + count + " points.");
                 return;
             }
             // Any other id returns here with no change and no log line.
