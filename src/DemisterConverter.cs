@@ -85,8 +85,8 @@ internal static class DemisterConverter
 
             // The root and every collider object take the marble block's layer.
             instance.layer = block.layer;
-            foreach (Collider colliderInChildren in instance.GetComponentsInChildren<Collider>(true))
-                colliderInChildren.gameObject.layer = block.layer;
+            foreach (Collider collider in instance.GetComponentsInChildren<Collider>(true))
+                collider.gameObject.layer = block.layer;
             // Drop and destructible components are removed immediately so the prefab handed to
             // Jotunn no longer holds them.
             foreach (DropOnDestroyed drop in instance.GetComponentsInChildren<DropOnDestroyed>(true)) Object.DestroyImmediate(drop);

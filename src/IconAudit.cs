@@ -48,7 +48,7 @@ internal static class IconAudit
             try
             {
                 GameObject customPrefab = PrefabManager.Instance.GetPrefab(Custom);
-                Piece customPiece = customPrefab ? customPrefab.GetComponent<Piece>() : null!;
+                Piece? customPiece = customPrefab ? customPrefab.GetComponent<Piece>() : null;
                 if (customPiece) found++;
                 Sprite? customIcon = customPiece ? customPiece.m_icon : null;
                 Sprite? native = Icon(Source);
